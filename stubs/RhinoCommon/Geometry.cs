@@ -184,11 +184,21 @@ namespace Rhino.Geometry
         public Curve DuplicateCurve() => new LineCurve(P[0], P[1]);
     }
 
+    // A Brep's faces or edges, each made from its point indices when it is asked for.
+    public class BrepList<T>
+    {
+        readonly List<int[]> indices;
+        readonly Func<int[], T> make;
+        internal BrepList(List<int[]> indices, Func<int[], T> make) { this.indices = indices; this.make = make; }
+        public int Count => indices.Count;
+        public T this[int index] => make(indices[index]);
+    }
+
     public class Brep : GeometryBase
     {
         internal List<int[]> F = new List<int[]>(), E = new List<int[]>();
-        public List<BrepFace> Faces => F.Select(f => new BrepFace(f.Select(i => P[i]))).ToList();
-        public List<BrepEdge> Edges => E.Select(e => new BrepEdge(P[e[0]], P[e[1]])).ToList();
+        public BrepList<BrepFace> Faces => new BrepList<BrepFace>(F, f => new BrepFace(f.Select(i => P[i])));
+        public BrepList<BrepEdge> Edges => new BrepList<BrepEdge>(E, e => new BrepEdge(P[e[0]], P[e[1]]));
         public static Brep CreateFromBox(BoundingBox box) => Prism(box.GetCorners(), true);
 
         // A side face per profile segment and edges along both ends and up each corner; points holds the
