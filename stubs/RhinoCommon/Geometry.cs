@@ -275,7 +275,8 @@ namespace Rhino.Geometry
         public bool Compact()
         {
             var used = Faces.F.SelectMany(f => f).Distinct().OrderBy(i => i).ToList();
-            Faces = new MeshFaceList { F = Faces.F.Select(f => f.Select(i => used.IndexOf(i)).ToArray()).ToList() };
+            var index = used.Select((v, k) => (v, k)).ToDictionary(t => t.v, t => t.k);
+            Faces = new MeshFaceList { F = Faces.F.Select(f => f.Select(i => index[i]).ToArray()).ToList() };
             P = used.Select(i => P[i]).ToList();
             return true;
         }
