@@ -56,13 +56,13 @@ public partial class Array4DCommand : Command
 
         // Number of copies including the source, at least 1.
         int copies = 5;
-        var gi0 = RhinoGet.GetInteger("Number of copies (>=1)", true, ref copies, 1, 100000);
-        if (gi0 != Result.Success) return gi0;
+        var copiesResult = RhinoGet.GetInteger("Number of copies (>=1)", true, ref copies, 1, 100000);
+        if (copiesResult != Result.Success) return copiesResult;
 
         // -------- Start point --------
         Point3d startPt;
-        var gpBase = RhinoGet.GetPoint("Start point of array", false, out startPt);
-        if (gpBase != Result.Success) return gpBase;
+        var startResult = RhinoGet.GetPoint("Start point of array", false, out startPt);
+        if (startResult != Result.Success) return startResult;
 
         // -------- Capture source items --------
         var srcGeo = new List<GeometryBase>();
@@ -345,11 +345,11 @@ public partial class Array4DCommand : Command
                 double t = (total == 1) ? 0.0 : (double)i / denom;
 
                 var tMove = Transform.Translation(totalMove * t);
-                var sMove = Transform.Scale(startPt, scaleAcc);
+                var sScale = Transform.Scale(startPt, scaleAcc);
                 // Translation is applied first and scaling about startPt second, so the offset
                 // along the line is also scaled; with factor 2, copy 1 at t=0.25 of a 100 unit
                 // line sits 50 units from start, not 25.
-                var M = sMove * tMove;
+                var M = sScale * tMove;
 
                 if (rotPivotMode == RotatePivotMode.ShiftedStart)
                 {
