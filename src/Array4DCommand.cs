@@ -22,7 +22,7 @@ public partial class Array4DCommand : Command
     private const double POLY_ANGLE_TOL_RAD = 5.0 * (Math.PI / 180.0);
 
     // Preview pen color (semi-transparent magenta).
-    private static readonly System.Drawing.Color PreviewColor = System.Drawing.Color.FromArgb(180, 255, 0, 255);
+    private static readonly Color PreviewColor = Color.FromArgb(180, 255, 0, 255);
 
     private struct Seg
     {
